@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Linq;
+
+namespace SqlSvnConsole
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            StartProcess();
+            Console.ReadLine();
+        }
+
+        static void ShowPercentProgress(string message, int currElementIndex, int totalElementCount)
+        {
+            if (currElementIndex < 0 || currElementIndex >= totalElementCount)
+                throw new InvalidOperationException("currElement out of range");
+
+            Console.Write("\r" + message);
+            if (currElementIndex == totalElementCount - 1)
+            {
+                Console.Write("\r{0}{1}% complete", message, 100);
+                Console.WriteLine(Environment.NewLine);
+
+            }
+        }
+        static void ShowPercentProgress(string message, double percent)
+        {
+            Console.Write("\r{0}{1}% complete", message, percent);
+            if (percent == 100)
+            {
+                Console.WriteLine(Environment.NewLine);
+            }
+
+        }
+
+        public static void StartProcess() {
+            try
+            {
+                FileInfo schemaFile;
+                string schemaTxt = "";
+                string[] schemaList ;
+                string currentDir = System.Environment.CurrentDirectory;
+                string GDBPath = currentDir+@"\GDB.sql";
+                FileInfo GDBFile = new FileInfo(GDBPath) ;
+                FileInfo schema = new FileInfo(currentDir + @"\schema.txt");
+                if (!schema.Exists || !GDBFile.Exists)
+                    return;
+
+                using (StreamReader schemaSR = schema.OpenText())
+                {
+                    schemaTxt = schemaSR.ReadToEnd();
+                }
+                schemaList = schemaTxt.Split(new string[] { "," }, StringSplitOptions.None);
+                schemaFile = null;
+                StreamReader GDBSR = GDBFile.OpenText();
+                string GDBFileTxt = GDBSR.ReadToEnd();
+                GDBSR.Close();
+                GDBSR.Dispose();
+                string[] GDBFileTxtList = GDBFileTxt.Split(new string[] { "/****** Object:" }, StringSplitOptions.None);
+                int iteration = 0;
+                foreach (var schemaName in schemaList)
+                {
+                    for (int contentIndex = 0; contentIndex < GDBFileTxtList.Length; contentIndex++)
+                    {
+                        if (GDBFileTxtList[contentIndex].IndexOf(schemaName+".")>-1)
+                        {
+                            string fileName = "";
+                            GDBFileTxtList[contentIndex] = "/****** Object:" + GDBFileTxtList[contentIndex];
+                            string toBeRemove = GDBFileTxtList[contentIndex].Substring(0, GDBFileTxtList[contentIndex].IndexOf("******/") + 7);
+                            GDBFileTxtList[contentIndex] = GDBFileTxtList[contentIndex].Replace(toBeRemove,"");
+                            string tempContent = GDBFileTxtList[contentIndex];
+                            if (tempContent.Contains("CREATE PROCEDURE"))
+                            {
+                                string[] contentSplit = tempContent.Split(new string[] { "CREATE PROCEDURE" }, StringSplitOptions.None);
+                                fileName = contentSplit[1].Replace(schemaName + ".[", "");
+                                fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
+                                schemaFile = new FileInfo(currentDir+@"\StoreProcedures\" + schemaName +@"\"+ fileName);
+                            }
+                            else if (tempContent.Contains("CREATE TABLE"))
+                            {
+                                string[] contentSplit = tempContent.Split(new string[] { "CREATE TABLE " + schemaName + ".[" }, StringSplitOptions.None);
+                                fileName = contentSplit[1];
+                                fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
+                                schemaFile = new FileInfo(currentDir + @"\Tables\" + schemaName + @"\" + fileName);
+                            }
+                            else if (tempContent.Contains("CREATE FUNCTION"))
+                            {
+                                string[] contentSplit = tempContent.Split(new string[] { "CREATE FUNCTION " + schemaName + ".[" }, StringSplitOptions.None);
+                                fileName = contentSplit[1];
+                                fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
+                                schemaFile = new FileInfo(currentDir + @"\Functions\" + schemaName + @"\" + fileName);
+                            }
+                            else if (tempContent.Contains("CREATE VIEW"))
+                            {
+                                string[] contentSplit = tempContent.Split(new string[] { "CREATE VIEW " + schemaName + ".[" }, StringSplitOptions.None);
+                                fileName = contentSplit[1];
+                                fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
+                                schemaFile = new FileInfo(currentDir + @"\Views\" + schemaName + @"\" + fileName);
+                            }
+                            if (fileName.Trim().Length > 0) {
+                                if (!schemaFile.Directory.Exists)
+                                {
+                                    schemaFile.Directory.Create();
+                                }
+
+                                if (schemaFile.Exists)
+                                {
+                                    schemaFile.Delete();
+                                }
+                                var tmpSw = schemaFile.CreateText();
+                                tmpSw.Write(tempContent);
+                                tmpSw.Close();
+                                tmpSw.Dispose();
+                                ShowPercentProgress("Processing...", iteration, GDBFileTxtList.Length * schemaList.Length - 1); 
+                            }
+                            iteration++;
+                        }
+
+                    }
+                }
+                Console.Write("\r{0}", "100% completed"); 
+
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Unexpected error while trying process database script."+ex.Message);
+            }
+
+            
+        }
+    }
+}
