@@ -42,9 +42,9 @@ namespace SqlSvnConsole
                 string schemaTxt = "";
                 string[] schemaList ;
                 string currentDir = System.Environment.CurrentDirectory;
-                string GDBPath = currentDir+@"\GDB.sql";
+                string GDBPath = Path.Combine(currentDir, "GDB.sql");
                 FileInfo GDBFile = new FileInfo(GDBPath) ;
-                FileInfo schema = new FileInfo(currentDir + @"\schema.txt");
+                FileInfo schema = new FileInfo(Path.Combine(currentDir, "schema.txt"));
                 if (!schema.Exists || !GDBFile.Exists)
                     return;
 
@@ -76,28 +76,28 @@ namespace SqlSvnConsole
                                 string[] contentSplit = tempContent.Split(new string[] { "CREATE PROCEDURE" }, StringSplitOptions.None);
                                 fileName = contentSplit[1].Replace(schemaName + ".[", "");
                                 fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
-                                schemaFile = new FileInfo(currentDir+@"\StoreProcedures\" + schemaName +@"\"+ fileName);
+                                schemaFile = new FileInfo(Path.Combine(currentDir, "StoreProcedures", schemaName, fileName));
                             }
                             else if (tempContent.Contains("CREATE TABLE"))
                             {
                                 string[] contentSplit = tempContent.Split(new string[] { "CREATE TABLE " + schemaName + ".[" }, StringSplitOptions.None);
                                 fileName = contentSplit[1];
                                 fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
-                                schemaFile = new FileInfo(currentDir + @"\Tables\" + schemaName + @"\" + fileName);
+                                schemaFile = new FileInfo(Path.Combine(currentDir, "Tables", schemaName, fileName));
                             }
                             else if (tempContent.Contains("CREATE FUNCTION"))
                             {
                                 string[] contentSplit = tempContent.Split(new string[] { "CREATE FUNCTION " + schemaName + ".[" }, StringSplitOptions.None);
                                 fileName = contentSplit[1];
                                 fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
-                                schemaFile = new FileInfo(currentDir + @"\Functions\" + schemaName + @"\" + fileName);
+                                schemaFile = new FileInfo(Path.Combine(currentDir, "Functions", schemaName, fileName));
                             }
                             else if (tempContent.Contains("CREATE VIEW"))
                             {
                                 string[] contentSplit = tempContent.Split(new string[] { "CREATE VIEW " + schemaName + ".[" }, StringSplitOptions.None);
                                 fileName = contentSplit[1];
                                 fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
-                                schemaFile = new FileInfo(currentDir + @"\Views\" + schemaName + @"\" + fileName);
+                                schemaFile = new FileInfo(Path.Combine(currentDir, "Views", schemaName, fileName));
                             }
                             if (fileName.Trim().Length > 0) {
                                 if (!schemaFile.Directory.Exists)
