@@ -52,7 +52,7 @@ namespace SqlSvnConsole
                 {
                     schemaTxt = schemaSR.ReadToEnd();
                 }
-                schemaList = schemaTxt.Split(new string[] { "," }, StringSplitOptions.None);
+                schemaList = schemaTxt.Split(new string[] { "," }, StringSplitOptions.TrimEntries);
                 schemaFile = null;
                 StreamReader GDBSR = GDBFile.OpenText();
                 string GDBFileTxt = GDBSR.ReadToEnd();
@@ -64,7 +64,7 @@ namespace SqlSvnConsole
                 {
                     for (int contentIndex = 0; contentIndex < GDBFileTxtList.Length; contentIndex++)
                     {
-                        if (GDBFileTxtList[contentIndex].IndexOf(schemaName+".")>-1)
+                        if (GDBFileTxtList[contentIndex].Split('\n')[0].IndexOf(schemaName+".")>-1)
                         {
                             string fileName = "";
                             GDBFileTxtList[contentIndex] = "/****** Object:" + GDBFileTxtList[contentIndex];

@@ -10,8 +10,8 @@ namespace SqlSvnConsole.Tests
         const string Table = "\nCREATE TABLE [dbo].[Customers](\n\t[Id] [int] NOT NULL\n) ON [PRIMARY]\nGO\n";
         const string Procedure = "\nCREATE PROCEDURE [Sales].[GetOrders]\n\t@Id int\nAS\nSELECT @Id\nGO\n";
         const string Function = "\nCREATE FUNCTION [dbo].[Twice](@X int)\nRETURNS int\nAS\nBEGIN\n\tRETURN @X * 2\nEND\nGO\n";
-        const string View = "\nCREATE VIEW [Sales].[BigOrders]\nAS\nSELECT 1 AS Id\nGO\n";
-        const string Other = "\nCREATE VIEW [hr].[Staff]\nAS\nSELECT 1 AS Id\nGO\n";
+        const string View = "\nCREATE VIEW [Sales].[BigOrders]\nAS\nSELECT Id FROM [dbo].[Customers]\nGO\n";
+        const string Other = "\nCREATE PROCEDURE [hr].[Staff]\nAS\nSELECT Id FROM [dbo].[Customers]\nGO\n";
 
         static string Header(string type, string name)
         {
@@ -24,7 +24,7 @@ namespace SqlSvnConsole.Tests
             Header("StoredProcedure", "[Sales].[GetOrders]") + Procedure +
             Header("UserDefinedFunction", "[dbo].[Twice]") + Function +
             Header("View", "[Sales].[BigOrders]") + View +
-            Header("View", "[hr].[Staff]") + Other;
+            Header("StoredProcedure", "[hr].[Staff]") + Other;
 
         static string NewFolder(string script, string schemas)
         {
@@ -56,7 +56,7 @@ namespace SqlSvnConsole.Tests
         [Fact]
         public void WritesEachObjectOfTheListedSchemasWithoutItsHeader()
         {
-            string folder = NewFolder(Script, "[dbo],[Sales]");
+            string folder = NewFolder(Script, "[dbo], [Sales]\n");
 
             string output = Run(folder);
 
