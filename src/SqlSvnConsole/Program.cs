@@ -38,7 +38,7 @@ namespace SqlSvnConsole
         public static void StartProcess() {
             try
             {
-                FileInfo schemaFile;
+                FileInfo objectFile;
                 string schemaTxt = "";
                 string[] schemaList ;
                 string currentDir = System.Environment.CurrentDirectory;
@@ -53,7 +53,7 @@ namespace SqlSvnConsole
                     schemaTxt = schemaSR.ReadToEnd();
                 }
                 schemaList = schemaTxt.Split(new string[] { "," }, StringSplitOptions.TrimEntries);
-                schemaFile = null;
+                objectFile = null;
                 StreamReader GDBSR = GDBFile.OpenText();
                 string GDBFileTxt = GDBSR.ReadToEnd();
                 GDBSR.Close();
@@ -76,40 +76,40 @@ namespace SqlSvnConsole
                                 string[] contentSplit = tempContent.Split(new string[] { "CREATE PROCEDURE" }, StringSplitOptions.None);
                                 fileName = contentSplit[1].Replace(schemaName + ".[", "");
                                 fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
-                                schemaFile = new FileInfo(Path.Combine(currentDir, "StoreProcedures", schemaName, fileName));
+                                objectFile = new FileInfo(Path.Combine(currentDir, "StoreProcedures", schemaName, fileName));
                             }
                             else if (tempContent.Contains("CREATE TABLE"))
                             {
                                 string[] contentSplit = tempContent.Split(new string[] { "CREATE TABLE " + schemaName + ".[" }, StringSplitOptions.None);
                                 fileName = contentSplit[1];
                                 fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
-                                schemaFile = new FileInfo(Path.Combine(currentDir, "Tables", schemaName, fileName));
+                                objectFile = new FileInfo(Path.Combine(currentDir, "Tables", schemaName, fileName));
                             }
                             else if (tempContent.Contains("CREATE FUNCTION"))
                             {
                                 string[] contentSplit = tempContent.Split(new string[] { "CREATE FUNCTION " + schemaName + ".[" }, StringSplitOptions.None);
                                 fileName = contentSplit[1];
                                 fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
-                                schemaFile = new FileInfo(Path.Combine(currentDir, "Functions", schemaName, fileName));
+                                objectFile = new FileInfo(Path.Combine(currentDir, "Functions", schemaName, fileName));
                             }
                             else if (tempContent.Contains("CREATE VIEW"))
                             {
                                 string[] contentSplit = tempContent.Split(new string[] { "CREATE VIEW " + schemaName + ".[" }, StringSplitOptions.None);
                                 fileName = contentSplit[1];
                                 fileName = fileName.Substring(0, fileName.IndexOf("]")).Trim() + ".sql";
-                                schemaFile = new FileInfo(Path.Combine(currentDir, "Views", schemaName, fileName));
+                                objectFile = new FileInfo(Path.Combine(currentDir, "Views", schemaName, fileName));
                             }
                             if (fileName.Trim().Length > 0) {
-                                if (!schemaFile.Directory.Exists)
+                                if (!objectFile.Directory.Exists)
                                 {
-                                    schemaFile.Directory.Create();
+                                    objectFile.Directory.Create();
                                 }
 
-                                if (schemaFile.Exists)
+                                if (objectFile.Exists)
                                 {
-                                    schemaFile.Delete();
+                                    objectFile.Delete();
                                 }
-                                var tmpSw = schemaFile.CreateText();
+                                var tmpSw = objectFile.CreateText();
                                 tmpSw.Write(tempContent);
                                 tmpSw.Close();
                                 tmpSw.Dispose();
