@@ -41,7 +41,7 @@ namespace SqlSvnConsole
                 FileInfo objectFile;
                 string schemaTxt = "";
                 string[] schemaList ;
-                string currentDir = System.Environment.CurrentDirectory;
+                string currentDir = Environment.CurrentDirectory;
                 string GDBPath = Path.Combine(currentDir, "GDB.sql");
                 FileInfo GDBFile = new FileInfo(GDBPath) ;
                 FileInfo schema = new FileInfo(Path.Combine(currentDir, "schema.txt"));
